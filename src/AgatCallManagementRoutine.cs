@@ -38,8 +38,8 @@ namespace AgatConnector
         #region implementation
 
         /// <summary>
-        /// Registers all seven call callbacks with the native library on the first call only. If
-        /// the start fails, the flag stays false, so a later call tries again.
+        /// Registers all seven call callbacks with the native library on the first call after each
+        /// connect. If the start fails, the flag stays false, so a later call tries again.
         /// </summary>
         private void CheckMonitorStarted()
         {
@@ -65,6 +65,15 @@ namespace AgatConnector
                 // started.
                 _monitorStarted = true;
             }
+        }
+
+        /// <summary>
+        /// The monitor ends with its connection; the next call management starts it on the new one.
+        /// </summary>
+        internal void MonitorStopped()
+        {
+            _monitorStarted = false;
+            return;
         }
 
         #endregion

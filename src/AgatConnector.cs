@@ -54,6 +54,7 @@ namespace AgatConnector
             if (_handle == 0) return;
             AgatConnectorCore.Disconnect(_handle);
             _handle = 0;
+            if (_callManagementRoutine != null) _callManagementRoutine.MonitorStopped();
             return;
         }
 
@@ -109,7 +110,7 @@ namespace AgatConnector
 
         protected override BaseCallManagementRoutine InternalGetCallManagementRoutine()
         {
-            // Created once and reused, so the call monitor is started at most once per connector.
+            // Created once and reused, so the call monitor is started at most once per connection.
             if (_callManagementRoutine == null)
             {
                 _callManagementRoutine = new AgatCallManagementRoutine(this);

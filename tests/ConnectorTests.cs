@@ -87,9 +87,16 @@ namespace AgatConnector.Tests
         public void DisconnectRaisesDisconnected()
         {
             Connect();
+            Open("101");
             _connector.Disconnect();
             Assert.False(_connector.IsConnected);
             Assert.Equal(new[] { "Connected", "Disconnected" }, _events);
+
+            // Connected again, the same connector starts the call monitor on the new handle.
+            _connector.Connect("Extensions=101,102", false);
+            Open("102");
+            _callManagements["101"].MakeCall("102", "");
+            Assert.Equal(CallState.Ringing, CallOf("102").State);
         }
 
         [Fact]
